@@ -50,7 +50,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
         }
 
         [Fact]
-        public void WaitForStatusMatchesCompositeCodesExactlyAndSingleBitsByAnyBit()
+        public async Task WaitForStatusMatchesCompositeCodesExactlyAndSingleBitsByAnyBit()
         {
             string name = NewName();
             using (var instance = new RunningInstance(name, 1))
@@ -62,7 +62,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
                     instance.SetState(Mode.eCrawlerModeRepairing, false, string.Empty);
                 });
                 Assert.True(info.WaitForStatus(Status.eSUSI_DATAFINDER_REPAIRING, true, 5000, 10));
-                change.Wait();
+                await change;
 
                 Assert.False(info.WaitForStatus(Status.eSUSI_DATAFINDER_OPTIMIZING, true, 100, 10));
                 Assert.True(info.WaitForStatus(Status.eSUSI_DATAFINDER_OPTIMIZING, false, 100, 0));
