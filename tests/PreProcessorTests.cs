@@ -177,10 +177,12 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
         {
             using (var opened = new PreProcessorPackage(package))
             {
+                string tempDir = opened.TempDir;
                 var error = Assert.Throws<Exception>(() => opened.InitializePreProcessingChain(Destination));
                 Assert.Contains(message, error.Message);
                 Assert.False(Directory.Exists(ProcessingPath));
                 Assert.Equal(string.Empty, opened.TempDir);
+                Assert.False(Directory.Exists(tempDir));
             }
         }
 
