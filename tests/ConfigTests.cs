@@ -10,27 +10,8 @@ using CommonConstants = NationalInstruments.TDM.Processing.Common.Configuration.
 
 namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
 {
-    public class ConfigTests : IDisposable
+    public class ConfigTests : TempFolderTests
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-
-        public ConfigTests()
-        {
-            Directory.CreateDirectory(_folder);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
-        private string WriteFile(string json)
-        {
-            string path = Path.Combine(_folder, Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(path, json);
-            return path;
-        }
-
         [Fact]
         public void SearchEngineConfigurationComesBackFromItsFile()
         {

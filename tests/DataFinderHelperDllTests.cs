@@ -10,17 +10,15 @@ using Xunit;
 
 namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
 {
-    public class DataFinderHelperDllTests : IDisposable
+    public class DataFinderHelperDllTests : TempFolderTests
     {
         private static readonly TdmServerVersion Version = new TdmServerVersion("20.1.0");
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
         /// <summary>
         /// Points binDir at the library's folder, as the server's installer would.
         /// </summary>
         public DataFinderHelperDllTests()
         {
-            Directory.CreateDirectory(_folder);
             using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
             using (RegistryKey key = baseKey.CreateSubKey(Constants.DataFinderServerEditionRegistrySection))
             {
@@ -28,23 +26,11 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
             }
         }
 
-        public void Dispose()
-        {
-            Directory.Delete(_folder, true);
-        }
-
         private static string MySqlStream()
         {
             var adaptor = new DFAdaptor();
             adaptor.SetAdaptorMySql(Guid.NewGuid().ToString("N"));
             return adaptor.GetLegacyAdaptorConfigurationStream(Guid.Empty);
-        }
-
-        private string WriteFile(string text)
-        {
-            string path = Path.Combine(_folder, Guid.NewGuid().ToString("N"));
-            File.WriteAllText(path, text);
-            return path;
         }
 
         [Fact]

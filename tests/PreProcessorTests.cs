@@ -10,23 +10,11 @@ using Xunit;
 
 namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
 {
-    public class PreProcessorTests : IDisposable
+    public class PreProcessorTests : TempFolderTests
     {
-        private readonly string _root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-
-        public PreProcessorTests()
-        {
-            Directory.CreateDirectory(_root);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(_root, true);
-        }
-
         private string Destination
         {
-            get { return Path.Combine(_root, "destination"); }
+            get { return Path.Combine(_folder, "destination"); }
         }
 
         private string ProcessingPath
@@ -39,8 +27,8 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
         /// </summary>
         private string MakePackage(Action<PreProcessorConfig> configure, params string[] files)
         {
-            string source = Path.Combine(_root, "source");
-            var config = PreProcessorConfig.NewFromScratch(_root, "source");
+            string source = Path.Combine(_folder, "source");
+            var config = PreProcessorConfig.NewFromScratch(_folder, "source");
             configure(config);
             ConfigBase.SaveToFile(config, source);
             foreach (string file in files)
@@ -49,7 +37,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
             }
             File.WriteAllText(Path.Combine(source, "package.md5"), Md5Util.GetMd5HashOfFolder(source, "PACKAGE_HASH_KEY_PLACEHOLDER"));
 
-            string package = Path.Combine(_root, "packages", Guid.NewGuid().ToString("N") + ".pak");
+            string package = Path.Combine(_folder, "packages", Guid.NewGuid().ToString("N") + ".pak");
             Directory.CreateDirectory(Path.GetDirectoryName(package));
             ZipFile.CreateFromDirectory(source, package);
             Directory.Delete(source, true);
@@ -76,9 +64,9 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
         [Fact]
         public void ScratchConfigurationIsSavedAndReadBack()
         {
-            var config = PreProcessorConfig.NewFromScratch(_root, "plant");
+            var config = PreProcessorConfig.NewFromScratch(_folder, "plant");
 
-            var loaded = PreProcessorConfig.NewFromJson(Path.Combine(_root, "plant"));
+            var loaded = PreProcessorConfig.NewFromJson(Path.Combine(_folder, "plant"));
 
             Assert.Equal("plant", loaded.Name);
             Assert.Equal(config.Job_Load_Guid, loaded.Job_Load_Guid);
@@ -200,7 +188,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
             }
             AssertChainFails(tampered, "MD5 checksum is invalid");
 
-            string noZip = Path.Combine(_root, "plain.pak");
+            string noZip = Path.Combine(_folder, "plain.pak");
             File.WriteAllText(noZip, "not a zip");
             AssertChainFails(noZip, "MD5 checksum is invalid");
 
@@ -220,7 +208,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
         [Fact]
         public void JobReferencesFailWithoutTheirFilesOrForOtherJobTypes()
         {
-            var config = PreProcessorConfig.NewFromScratch(_root, "plant");
+            var config = PreProcessorConfig.NewFromScratch(_folder, "plant");
             config.VandVScriptFileName = "check.vbs";
             Directory.CreateDirectory(ProcessingPath);
 
