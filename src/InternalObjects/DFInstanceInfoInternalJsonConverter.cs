@@ -18,9 +18,9 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.InternalObjects
         /// </summary>
         public override bool CanConvert(Type objectType)
         {
-            // The base type is listed so that properties declared as SqlConnectionInfo reach
-            // ReadJson instead of keeping the MySqlConnectionInfo the constructor put there.
-            return (objectType == typeof(SqlConnectionInfo) || objectType == typeof(MySqlConnectionInfo) || objectType == typeof(SqlServerConnectionInfo));
+            // The base type is not listed, so this converter is reached only when it is passed
+            // explicitly, as in NewFromJson.
+            return (objectType == typeof(MySqlConnectionInfo) || objectType == typeof(SqlServerConnectionInfo));
         }
 
         /// <summary>
