@@ -2,7 +2,6 @@
 // its shared-memory event and its shared-memory segment, in the caller's process.
 using System;
 using System.IO.MemoryMappedFiles;
-using System.Text;
 using System.Threading;
 using NationalInstruments.TDM.DataFinder.SharedObjects.Utils;
 
@@ -41,8 +40,9 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Stubs
         {
             _view.Write(8, (int)mode);
             _view.Write(12, isIndexing);
+            string text = path ?? string.Empty;
             char[] chars = new char[PathChars];
-            (path ?? string.Empty).CopyTo(0, chars, 0, Math.Min(PathChars, (path ?? string.Empty).Length));
+            text.CopyTo(0, chars, 0, Math.Min(PathChars, text.Length));
             _view.WriteArray(14, chars, 0, PathChars);
         }
 
