@@ -135,6 +135,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
             Assert.Equal("plant", userDefined.Name);
             Assert.Equal("plant.asamconfig", userDefined.Filename);
             Assert.Equal("plant.dfh", userDefined.HierarchyFilename);
+            Assert.Equal("plant.treeview", Path.ChangeExtension(userDefined.HierarchyFilename, Config.Constants.TreeViewFileExtension));
             Assert.False(userDefined.Protected);
             server.HierarchyModels.Add(userDefined);
 

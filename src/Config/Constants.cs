@@ -111,11 +111,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Config
         public const string AsamConfigExtension = "asamconfig";
         public const string HierarchyFileExtension = "dfh";
         public const string CLevelsFileExtension = "clevels";
-        /// <summary>
-        /// This value has a trailing space, and any string comparison or path built with it
-        /// includes that space.
-        /// </summary>
-        public const string TreeViewFileExtension = "treeview ";
+        public const string TreeViewFileExtension = "treeview";
 
         /// <summary>
         /// These element and attribute names form the federation config format. Changing them
