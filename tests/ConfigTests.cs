@@ -58,6 +58,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
             var environmentId = Guid.NewGuid();
             var adaptor = new DFAdaptor();
             adaptor.SetAdaptorSqlServer("db01", "plant", false, "indexer", "p<w>d&1");
+            adaptor.AdaptorSqlServer.Encryption = true;
 
             string stream = adaptor.GetLegacyAdaptorConfigurationStream(environmentId);
             Assert.Contains("<uniqueInstanceName>" + environmentId.ToString("N") + "</uniqueInstanceName>", stream);
@@ -73,6 +74,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
             Assert.Equal("indexer", loaded.AdaptorSqlServer.Username);
             Assert.Equal("p<w>d&1", loaded.AdaptorSqlServer.Password);
             Assert.False(loaded.AdaptorSqlServer.IsWindowsAuthentication);
+            Assert.True(loaded.AdaptorSqlServer.Encryption);
         }
 
         [Fact]

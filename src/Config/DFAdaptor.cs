@@ -239,9 +239,8 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Config
                 
                 // The connection timeout for SQL Server is 5, not the 15 used for MySQL.
                 config += string.Format("<{0}>{1}</{0}>", _connectionTimeout, "5");
-                // The encryption tag is never written, so Encryption always reads back as false
-                // after a round trip through the stream.
                 config += string.Format("<{0}>{1}</{0}>", _executionTimeout, "30");
+                config += string.Format("<{0}>{1}</{0}>", _encryption, this.Encryption ? _encryptionEnabled : "no");
                 return config;
             }
 
