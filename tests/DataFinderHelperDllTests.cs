@@ -33,6 +33,33 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
             return adaptor.GetLegacyAdaptorConfigurationStream(Guid.Empty);
         }
 
+        /// <summary>
+        /// Runs in a fresh AppDomain, so that the helper's static constructor runs on a machine
+        /// without the server's registry key.
+        /// </summary>
+        [Fact]
+        public void WithoutTheRegistryKeyTheHelperIsLoadedByTheNormalSearch()
+        {
+            AppDomain domain = AppDomain.CreateDomain("without registry key", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(UseTheHelperWithoutTheRegistryKey);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void UseTheHelperWithoutTheRegistryKey()
+        {
+            using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+            {
+                baseKey.DeleteSubKeyTree(Constants.DataFinderServerEditionRegistrySection, false);
+            }
+            Assert.Equal(string.Empty, DataFinderHelperDll.GetLegacyInstanceList());
+        }
+
         [Fact]
         public void IndexesAreCreatedUsedAndDeleted()
         {

@@ -41,8 +41,8 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Utils
 
         /// <summary>
         /// Reads the bin directory from the 64-bit registry view. This keeps the lookup the same
-        /// when the host runs as a 32-bit process. If the value is absent, the empty default is
-        /// returned.
+        /// when the host runs as a 32-bit process. If the key or the value is absent, the empty
+        /// default is returned.
         /// </summary>
         private static string GetDataFinderHelperDllPath()
         {
@@ -54,7 +54,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Utils
             {
                 // With an empty binDir, Path.Combine yields just the file name, so LoadLibraryEx
                 // falls back to its normal search.
-                dllPath = (string)configReg.GetValue(@"binDir", string.Empty);
+                dllPath = (string)configReg?.GetValue(@"binDir", string.Empty) ?? string.Empty;
             }
 
             return dllPath;

@@ -1,8 +1,11 @@
 /*
  * Stand-in for the one kernel32 call that DataFinderHelperDll makes: LoadLibraryExW.
  * For "<dir>/<Name>.dll" it loads "<dir>/lib<Name>.so" with dlopen and returns the handle, NULL on
- * failure. Mono maps kernel32.dll to this library through the assembly's .dll.config.
+ * failure. A bare "<Name>.dll" is looked for in the application's folder, as Windows' normal search
+ * does first: the folder of this library, which the build copies there. Mono maps kernel32.dll to
+ * this library through the assembly's .dll.config.
  */
+#define _GNU_SOURCE
 #include <dlfcn.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -39,7 +42,14 @@ void *LoadLibraryExW(const uint16_t *fileName, void *file, uint32_t flags)
 
     char *slash = strrchr(path, '/');
     const char *name = slash != NULL ? slash + 1 : path;
+    const char *dir = path;
     size_t dirLength = slash != NULL ? (size_t)(slash - path) + 1 : 0;
+    Dl_info self;
+    if (slash == NULL && dladdr((void *)LoadLibraryExW, &self) != 0 && strrchr(self.dli_fname, '/') != NULL)
+    {
+        dir = self.dli_fname;
+        dirLength = (size_t)(strrchr(dir, '/') - dir) + 1;
+    }
     size_t nameLength = strlen(name);
     if (nameLength > 4 && strcasecmp(name + nameLength - 4, ".dll") == 0)
     {
@@ -52,7 +62,7 @@ void *LoadLibraryExW(const uint16_t *fileName, void *file, uint32_t flags)
         free(path);
         return NULL;
     }
-    sprintf(soPath, "%.*slib%.*s.so", (int)dirLength, path, (int)nameLength, name);
+    sprintf(soPath, "%.*slib%.*s.so", (int)dirLength, dir, (int)nameLength, name);
 
     void *handle = dlopen(soPath, RTLD_NOW | RTLD_GLOBAL);
     free(soPath);
