@@ -111,11 +111,14 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Tests
         public void EventHandleOfARunningInstanceIsFound()
         {
             string name = NewName();
-            using (new RunningInstance(name, 1))
+            using (var instance = new RunningInstance(name, 1))
             using (var handle = DataFinderSharedMemInfo.GetEventHandle(name))
             {
                 Assert.NotNull(handle);
-                Assert.Equal(1, new DataFinderSharedMemInfo(name).Version);
+                instance.SetState(Mode.eCrawlerModeActive, true, "/data/plant");
+                var sharedMemInfo = new DataFinderSharedMemInfo(name);
+                Assert.Equal(1, sharedMemInfo.Version);
+                Assert.Equal("/data/plant", sharedMemInfo.IndexingPath);
             }
         }
     }

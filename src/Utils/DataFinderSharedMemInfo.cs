@@ -69,7 +69,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Utils
                 IsIndexing = accessor.ReadBoolean(12);
                 char[] readArray = new char[260];
                 accessor.ReadArray(14, readArray, 0, 260);
-                IndexingPath = new string(readArray);
+                IndexingPath = new string(readArray).TrimEnd('\0');
             }
         }
 
