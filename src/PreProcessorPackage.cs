@@ -34,7 +34,15 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects
 		public PreProcessorPackage(string packageFilePath)
 		{
 			_packageFilePath = packageFilePath;
-			InitPackage();
+			try
+			{
+				InitPackage();
+			}
+			catch
+			{
+				CleanUp();
+				throw;
+			}
 		}
 
 		private bool _disposed;
