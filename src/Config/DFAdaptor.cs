@@ -160,6 +160,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Config
             //encryption setting is ineffective but required by legacy parser
             private const string _encryption = "encryption";
             private const string _encryptionEnabled = "yes";
+            private const string _encryptionDisabled = "no";
 
             /// <summary>
             /// Gets or sets the server
@@ -240,7 +241,7 @@ namespace NationalInstruments.TDM.DataFinder.SharedObjects.Config
                 // The connection timeout for SQL Server is 5, not the 15 used for MySQL.
                 config += string.Format("<{0}>{1}</{0}>", _connectionTimeout, "5");
                 config += string.Format("<{0}>{1}</{0}>", _executionTimeout, "30");
-                config += string.Format("<{0}>{1}</{0}>", _encryption, this.Encryption ? _encryptionEnabled : "no");
+                config += string.Format("<{0}>{1}</{0}>", _encryption, this.Encryption ? _encryptionEnabled : _encryptionDisabled);
                 return config;
             }
 
